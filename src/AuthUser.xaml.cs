@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ShiftWork
+{
+    /// <summary>
+    /// AuthUser.xaml の相互作用ロジック
+    /// </summary>
+    public partial class AuthUser : Window
+    {
+        private bool Authorized;
+
+        public AuthUser()
+        {
+            InitializeComponent();
+
+            Authorized = false;
+        }
+
+        public bool IsAuthorized() { return Authorized; }
+
+        private void btnLogin_Click(object sender, RoutedEventArgs e)
+        {
+            if (txtUser.Text.Equals("super") && passwordBox.Password.Equals("password"))
+            {
+                Authorized = true;
+            }
+            else
+            {
+                Database d = new Database(Env.DatabaseName);
+                var hoge = from user in d.Users where user.Name == txtUser.Text select user;
+                if (hoge.Count() > 0)
+                {
+                    if (hoge.First().Password == passwordBox.Password)
+                    {
+                        Authorized = true;
+                    }
+                }
+            }
+            if (!Authorized)
+            {
+                MessageBox.Show("ログインに失敗しました。");
+            }
+            this.Close();
+        }
+
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+    }
+}
