@@ -493,9 +493,9 @@ namespace ShiftWork
                     int len = si.len;
                     int wid = si.wid;
                     shiftid = shifttable.GetNewShiftId();
-                    // A row is added when the target day has fewer rows than the copied shift
-                    // needs. Only one row is added for each shift checked.
-                    if (row > shifttable.GetRowCount(pos.Value))
+                    // Rows are added while the target day has fewer rows than the copied shift
+                    // needs (row is counted from 0 within the day).
+                    while (row >= shifttable.GetRowCount(pos.Value))
                     {
                         shifttable.InsertRow(pos.Value);
                     }
@@ -561,7 +561,7 @@ namespace ShiftWork
                     // at that day's first row plus its stored row.
                     int tmpRow = shifttable.GetRowNum(seldate.AddDays(si.weekday));
                     shiftid = shifttable.GetNewShiftId();
-                    if (row > shifttable.GetRowCount(seldate.AddDays(si.weekday)))
+                    while (row >= shifttable.GetRowCount(seldate.AddDays(si.weekday)))
                     {
                         shifttable.InsertRow(seldate.AddDays(si.weekday));
                     }
