@@ -48,8 +48,8 @@ namespace ShiftWork
             worker.Color = wk.colorid;
             worker.Enable = wk.enable;
             worker.ImagePath = wk.imagepath;
-            // New staff go after the current highest OrderNum; an empty table starts the order at
-            // 0.
+            // New staff go after the current highest OrderNum; an empty table, or one of retired
+            // staff only, starts the order at 0.
             var query = from w in db.Workers select w.OrderNum;
             if (query.Count() == 0)
             {
@@ -57,7 +57,7 @@ namespace ShiftWork
             }
             else
             {
-                worker.OrderNum = query.Max() + 1;
+                worker.OrderNum = (query.Max() ?? -1) + 1;
             }
             db.Workers.InsertOnSubmit(worker);
             db.SubmitChanges();
@@ -107,7 +107,7 @@ namespace ShiftWork
                 {
                     var queryMax = from w in db.Workers where w.Enable == true select w.OrderNum;
                     int? max = queryMax.Max();
-                    query.First().OrderNum = queryMax.Max() + 1;
+                    query.First().OrderNum = (queryMax.Max() ?? -1) + 1;
                 }
             }
             // Enable is written last because the branches above read the old stored value.

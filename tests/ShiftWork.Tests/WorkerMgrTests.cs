@@ -52,6 +52,20 @@ namespace ShiftWork.Tests
         }
 
         [Fact]
+        public void WorkersAddedOrReEnabledWhenAllHaveRetiredStartTheOrderAgain()
+        {
+            Add(1);
+            Worker first = WorkerMgr.GetWorkerById(1);
+            first.enable = false;
+            WorkerMgr.UpdateWorker(first);
+            Add(2, 3);
+            first.enable = true;
+            WorkerMgr.UpdateWorker(first);
+            WorkerMgr.OrderIncrement(2);
+            Assert.Equal(new[] { 3, 2, 1 }, Order());
+        }
+
+        [Fact]
         public void OrderIncrementAndDecrementSwapNeighboursAndStopAtTheEnds()
         {
             Add(1, 2, 3);
