@@ -78,14 +78,13 @@ namespace ShiftWork
                         si = new Shifts() { ID = id };
                         db.Shifts.InsertOnSubmit(si);
                     }
-                    Point pos = FindShift(id);
+                    ShiftInfo info = GetShiftInfo(id);
                     si.Date = date;
-                    si.Start = ((int)pos.X + Env.DayStart) % 24;
-                    si.Len = GetShiftLength(id);
-                    si.Row = (int)pos.Y - GetRowNum(date);
-                    int wid = GetWorkerId(id);
-                    si.WorkerID = wid == 0 ? (int?)null : wid;
-                    Worker worker = wid == 0 ? null : WorkerMgr.GetWorkerById(wid);
+                    si.Start = (info.col + Env.DayStart) % 24;
+                    si.Len = info.len;
+                    si.Row = info.row;
+                    si.WorkerID = info.wid == 0 ? (int?)null : info.wid;
+                    Worker worker = info.wid == 0 ? null : WorkerMgr.GetWorkerById(info.wid);
                     si.Cost = Env.CalcCost(si.Start, si.Len, worker == null ? Env.HyojyunTanka : worker.jikyu);
                     ids.Add(id);
                 }
