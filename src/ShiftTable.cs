@@ -28,12 +28,16 @@ namespace ShiftWork
         private int[] rowCounts = new int[7];
         // シフトID → 従業員ID（割り当てなしは 0）
         private Dictionary<int, int> workers = new Dictionary<int, int>();
+        // 最後の読み込みか保存のあとに変更があったか、その間に RemoveShift で消したシフトID
+        private bool changed;
+        private List<int> removed = new List<int>();
 
         /// <summary>
-        /// 月曜日から７日分のシフトをデータベースから読み込む
+        /// 月曜日から７日分のシフトをデータベースから読み込む（表示中の週の未保存の変更は先に保存する）
         /// </summary>
         public void LoadShift(DateTime date)
         {
+            SaveShift();
             monday = date;
             DateTime end = monday.AddDays(7);
             Database db = new Database(Env.DatabaseName);
@@ -56,17 +60,19 @@ namespace ShiftWork
                 SetShiftId((s.Start + 24 - Env.DayStart) % 24, row, s.ID, s.Len);
                 workers[s.ID] = s.WorkerID ?? 0;
             }
+            changed = false;
         }
 
         /// <summary>
-        /// 表示中の週のシフトをデータベースに書き戻す（ほかの週には触れない）
+        /// 表示中の週に変更があればデータベースに書き戻す（ほかの週と、表にない行のうち
+        /// RemoveShift で消していないものには触れない）
         /// </summary>
         public void SaveShift()
         {
+            if (!changed) return;
             DateTime end = monday.AddDays(7);
             Database db = new Database(Env.DatabaseName);
             var stored = db.Shifts.Where(s => s.Date >= monday && s.Date < end).ToList();
-            var ids = new List<int>();
             for (int day = 0; day < 7; day++)
             {
                 DateTime date = monday.AddDays(day);
@@ -86,11 +92,12 @@ namespace ShiftWork
                     si.WorkerID = info.wid == 0 ? (int?)null : info.wid;
                     Worker worker = info.wid == 0 ? null : WorkerMgr.GetWorkerById(info.wid);
                     si.Cost = Env.CalcCost(si.Start, si.Len, worker == null ? Env.HyojyunTanka : worker.jikyu);
-                    ids.Add(id);
                 }
             }
-            db.Shifts.DeleteAllOnSubmit(stored.Where(s => !ids.Contains(s.ID)));
+            db.Shifts.DeleteAllOnSubmit(stored.Where(s => removed.Contains(s.ID)));
             db.SubmitChanges();
+            changed = false;
+            removed.Clear();
         }
 
         public int GetNewShiftId()
@@ -123,6 +130,7 @@ namespace ShiftWork
                 cells[row][c] = id;
             }
             if (id != 0 && !workers.ContainsKey(id)) workers[id] = 0;
+            changed = true;
         }
 
         public int GetShiftLength(int id)
@@ -152,6 +160,7 @@ namespace ShiftWork
         public void SetWorkerId(int id, int wid)
         {
             workers[id] = wid;
+            changed = true;
         }
 
         public void RemoveShift(int id)
@@ -160,6 +169,7 @@ namespace ShiftWork
             Point pos = FindShift(id);
             SetShiftId((int)pos.X, (int)pos.Y, 0, GetShiftLength(id));
             workers.Remove(id);
+            removed.Add(id);
         }
 
         public void MoveShift(int id, Point pos)
@@ -232,6 +242,7 @@ namespace ShiftWork
             int day = (date - monday).Days;
             cells.Insert(GetRowNum(date) + GetRowCount(date), new int[24]);
             rowCounts[day]++;
+            changed = true;
         }
 
         /// <summary>

@@ -66,6 +66,66 @@ namespace ShiftWork.Tests
             Assert.Equal(new[] { night, 100 }, new Database(Env.DatabaseName).Shifts.Select(s => s.ID).OrderBy(i => i).ToArray());
         }
 
+        private static int[] StoredIds()
+        {
+            return new Database(Env.DatabaseName).Shifts.Select(s => s.ID).OrderBy(i => i).ToArray();
+        }
+
+        [Fact]
+        public void APastedShiftSurvivesTheRedrawThatReloadsTheWeek()
+        {
+            int id = Draw(4, table.GetRowNum(Monday.AddDays(3)), 3, 7);
+            table.LoadShift(Monday);
+
+            Assert.Equal(new[] { id }, table.GetShiftIds(Monday.AddDays(3)));
+            Assert.Equal(7, table.GetWorkerId(id));
+            Assert.Equal(new[] { id }, StoredIds());
+        }
+
+        [Fact]
+        public void AnEditIsSavedWhenAnotherWeekIsLoaded()
+        {
+            int id = Draw(4, 0, 3, 7);
+            table.LoadShift(Monday.AddDays(7));
+
+            Assert.Equal(new[] { id }, StoredIds());
+            Assert.Empty(table.GetShiftIds(Monday.AddDays(7)));
+        }
+
+        [Fact]
+        public void RowsInsertedStraightIntoTheDatabaseAfterRemoveShiftSurviveTheReload()
+        {
+            DateTime tuesday = Monday.AddDays(1);
+            int kept = Draw(4, 0, 3, 7);
+            int pastedOver = Draw(4, table.GetRowNum(tuesday), 3, 7);
+            table.SaveShift();
+
+            table.RemoveShift(pastedOver);
+            var db = new Database(Env.DatabaseName);
+            db.Shifts.DeleteAllOnSubmit(db.Shifts.Where(s => s.ID == pastedOver));
+            db.Shifts.InsertOnSubmit(new Shifts() { ID = 300, Date = tuesday, Start = 12, Len = 2, Row = 1, Cost = 1600 });
+            db.SubmitChanges();
+            table.LoadShift(Monday);
+
+            Assert.Equal(new[] { 300 }, table.GetShiftIds(tuesday));
+            Assert.Equal(new[] { kept, 300 }, StoredIds());
+        }
+
+        [Fact]
+        public void SavingWithNoChangesLeavesReplacedRowsAsTheyAre()
+        {
+            Draw(4, 0, 3, 7);
+            table.SaveShift();
+            var db = new Database(Env.DatabaseName);
+            db.Shifts.DeleteAllOnSubmit(db.Shifts);
+            db.Shifts.InsertOnSubmit(new Shifts() { ID = 1, Date = Monday, Start = 12, Len = 2, Row = 2, Cost = 1600 });
+            db.SubmitChanges();
+
+            table.SaveShift();
+            var stored = new Database(Env.DatabaseName).Shifts.Single();
+            Assert.Equal(new[] { 1, 12, 2 }, new[] { stored.ID, stored.Start, stored.Row });
+        }
+
         [Fact]
         public void EachDayHasMaxRowRowsAndInsertRowMovesLaterDaysDown()
         {
