@@ -1402,6 +1402,7 @@ namespace ShiftWork
                 MessageBox.Show("次に、環境設定を行う必要があります。");
                 SetupEnv se = new SetupEnv();
                 se.ShowDialog();
+                calender_MouseDoubleClick(null, null);
                 MessageBox.Show("これで、設定は終了です。\n後は、必要に応じて従業員を登録してください。");
             }
             if (Env.IsRegisterd() != true)
