@@ -50,6 +50,13 @@ namespace ShiftWork
                 MessageBox.Show("登録済みのシフトが使っている行数より少なくはできません。");
                 return;
             }
+            // 表の列は一日の開始時刻から 24 時間なので、登録済みのシフトが日の終わりをまたいではならない
+            Database db = new Database(Env.DatabaseName);
+            if (db.Shifts.ToList().Any(s => (s.Start + 24 - values[3]) % 24 + s.Len > 24))
+            {
+                MessageBox.Show("登録済みのシフトが一日の終わりをまたぐため、この開始時刻にはできません。");
+                return;
+            }
 
             Env.HyojyunTanka = values[0];
             Env.ShinyaWarimashiRitsu = values[1];
