@@ -528,6 +528,10 @@ namespace ShiftWork
                     doc.Sections["SYSTEM"].Parameters.Add(
                         new IniParameter("FirstHash", MakeHash(now)));
                     doc.Save("Setup.ini");
+                    // Setup.ini を入れ替えても試用期間が始め直しにならないようにデータベースにも残す
+                    env.FirstExecute = DateTime.Parse(now);
+                    env.FirstHash = MakeHash(now);
+                    db.SubmitChanges();
                 }
                 else
                 {
@@ -551,6 +555,12 @@ namespace ShiftWork
             doc.Sections["SYSTEM"].Parameters["Serial"].Value = serial;
             doc.Sections["SYSTEM"].Parameters["SerialHash"].Value = MakeHash(serial);
             doc.Save("Setup.ini");
+            // Setup.ini を入れ替えても登録が消えないようにデータベースにも残す
+            Database db = new Database(DatabaseName);
+            System_env env = db.System_env.Single(c => c.ID == 1);
+            env.Serial = serial;
+            env.SerialHash = MakeHash(serial);
+            db.SubmitChanges();
         }
 
         /// <summary>

@@ -41,6 +41,18 @@ namespace ShiftWork.Tests
         }
 
         [Fact]
+        public void AFreshSetupIniKeepsTheFirstStartsTrial()
+        {
+            DateTime trialEnd = Env.TrialEndDate();
+            System.Threading.Thread.Sleep(1000);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Setup.ini"), "Setup.ini", true);
+            Env.load();
+
+            Assert.Equal(trialEnd, Env.TrialEndDate());
+            Assert.False(Env.IsTrialEnd());
+        }
+
+        [Fact]
         public void ATamperedFirstHashEndsTheTrial()
         {
             var ini = new IniDocument();
