@@ -11,6 +11,7 @@ namespace ShiftWork
         public VersionDlg()
         {
             InitializeComponent();
+            lblProduct.Content = Application.Current.MainWindow.Title;
             lblVersion.Content = "バージョン " + Assembly.GetExecutingAssembly().GetName().Version;
         }
 
