@@ -1919,6 +1919,7 @@ namespace ShiftWork
                             }
                             // Copies over the live file while the app is running. The window
                             // closes right after, so the restored data is read on the next start.
+                            shifttable.SaveShift();
                             File.Copy(ofd.FileName, Env.DatabaseName, true);
 
                             MessageBox.Show("プログラムを再起動してください。");
@@ -2008,7 +2009,8 @@ namespace ShiftWork
         }
 
         /// <summary>
-        /// Saves when the window closes, including closes started by Restore.
+        /// Saves when the window closes. A close started by Restore finds nothing left to save,
+        /// because menu_Restore saves before the copy.
         /// </summary>
         private void close_button(object sender, System.ComponentModel.CancelEventArgs e)
         {
