@@ -1122,11 +1122,11 @@ namespace ShiftWork
             if (draw_mode == DRAW_MODE.ResizeE)
             {
                 Point pos = Mouse.GetPosition(canvas);
-                // Grows by one cell when the cursor passes the right edge and the cell under it is
-                // empty or belongs to this shift.
+                // Grows by one cell when the cursor passes the right edge and the cell it would
+                // take, on the shift's own row, is empty or belongs to this shift.
                 if ((pos.X > recpos.X + GetPolygonWidth()) && (pos.X <= canvas.Width))
                 {
-                    int ShiftId = shifttable.GetShiftId(ConvertShiftTable(pos));
+                    int ShiftId = shifttable.GetShiftId(ConvertShiftTable(new Point(recpos.X + GetPolygonWidth(), recpos.Y)));
                     if (ShiftId == 0 || ShiftId == shiftid)
                     {
                         ResizePolygon(GetPolygonWidth() + (double)grid_width, (double)GRID_HEIGHT);
@@ -1159,7 +1159,7 @@ namespace ShiftWork
                 }
                 else if (pos.X < (recpos.X))
                 {
-                    int ShiftId = shifttable.GetShiftId(ConvertShiftTable(pos));
+                    int ShiftId = shifttable.GetShiftId(ConvertShiftTable(new Point(recpos.X - grid_width, recpos.Y)));
                     if (ShiftId == 0 || ShiftId == shiftid)
                     {
                         ResizePolygon(GetPolygonWidth() + (double)grid_width, (double)GRID_HEIGHT);
@@ -1213,6 +1213,15 @@ namespace ShiftWork
                     if (pos.X < spos.X)
                     {
                         pos.X = spos.X;
+                    }
+                    // As in the preview, the shift ends before the first cell another shift holds.
+                    for (int cnt = (int)spos.X + 1; cnt <= (int)pos.X; cnt++)
+                    {
+                        if (shifttable.GetShiftId(cnt, (int)spos.Y) > 0)
+                        {
+                            pos.X = cnt - 1;
+                            break;
+                        }
                     }
                     polygon.Stroke = Brushes.DarkGray;
                     polygon.Fill = Brushes.White;
