@@ -33,9 +33,15 @@ namespace ShiftWork
                 var hoge = from user in d.Users where user.Name == txtUser.Text select user;
                 if (hoge.Count() > 0)
                 {
-                    if (hoge.First().Password == passwordBox.Password)
+                    if (Env.CheckPassword(hoge.First().Password, passwordBox.Password))
                     {
                         Authorized = true;
+                        // 以前のデータベースに平文で残っているパスワードはハッシュにして保存し直す
+                        if (hoge.First().Password == passwordBox.Password)
+                        {
+                            hoge.First().Password = Env.MakePasswordHash(passwordBox.Password);
+                            d.SubmitChanges();
+                        }
                     }
                 }
             }

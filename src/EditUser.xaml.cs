@@ -70,7 +70,7 @@ namespace ShiftWork
                 Users user = new Users();
                 user.ID = id;
                 user.Name = txtUsername.Text;
-                user.Password = passwordBox1.Password;
+                user.Password = Env.MakePasswordHash(passwordBox1.Password);
                 DB.Users.InsertOnSubmit(user);
                 DB.SubmitChanges();
             }else{
@@ -79,7 +79,7 @@ namespace ShiftWork
                 var usersquery = from user in DB.Users
                                        where user.ID == ID
                                        select user;
-                usersquery.First().Password = passwordBox1.Password;
+                usersquery.First().Password = Env.MakePasswordHash(passwordBox1.Password);
                 DB.SubmitChanges();
             }
 

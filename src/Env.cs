@@ -509,6 +509,45 @@ namespace ShiftWork
         }
 
         /// <summary>
+        /// パスワードを保存する形（ソルト付き PBKDF2）にして返す
+        /// </summary>
+        /// <param name="password"></param>
+        /// <returns></returns>
+        public static string MakePasswordHash(string password)
+        {
+            byte[] salt = new byte[16];
+            using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
+            {
+                rng.GetBytes(salt);
+            }
+            return MakePasswordHash(password, salt);
+        }
+
+        private static string MakePasswordHash(string password, byte[] salt)
+        {
+            using (Rfc2898DeriveBytes pbkdf2 = new Rfc2898DeriveBytes(password, salt, 100000, HashAlgorithmName.SHA256))
+            {
+                return "$pbkdf2$" + Convert.ToBase64String(salt) + "$" + Convert.ToBase64String(pbkdf2.GetBytes(32));
+            }
+        }
+
+        /// <summary>
+        /// 入力されたパスワードが保存されたものと一致するか（以前のデータベースの平文の保存とも比べる）
+        /// </summary>
+        /// <param name="stored"></param>
+        /// <param name="password"></param>
+        /// <returns></returns>
+        public static bool CheckPassword(string stored, string password)
+        {
+            string[] parts = (stored ?? "").Split('$');
+            if (parts.Length == 4 && parts[0] == "" && parts[1] == "pbkdf2")
+            {
+                return MakePasswordHash(password, Convert.FromBase64String(parts[2])) == stored;
+            }
+            return stored == password;
+        }
+
+        /// <summary>
         /// ハッシュが作成されていなければ作成する
         /// </summary>
         public static void SetExecuteDate()

@@ -63,6 +63,20 @@ namespace ShiftWork.Tests
         }
 
         [Fact]
+        public void PasswordsAreStoredSaltedAndHashedAndOldPlainOnesStillMatch()
+        {
+            string stored = Env.MakePasswordHash("secret");
+            Assert.DoesNotContain("secret", stored);
+            Assert.NotEqual(stored, Env.MakePasswordHash("secret"));
+            Assert.True(Env.CheckPassword(stored, "secret"));
+            Assert.False(Env.CheckPassword(stored, "Secret"));
+            Assert.False(Env.CheckPassword(stored, stored));
+            // a user saved as plain text by an earlier version still logs in
+            Assert.True(Env.CheckPassword("secret", "secret"));
+            Assert.False(Env.CheckPassword("secret", "Secret"));
+        }
+
+        [Fact]
         public void ActivationRefusesMalformedKeysWithoutTheNetwork()
         {
             Assert.False(Activation.CheckKey("123", "4567", "8901", "2345"));
