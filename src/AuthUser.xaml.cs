@@ -23,25 +23,18 @@ namespace ShiftWork
 
         private void btnLogin_Click(object sender, RoutedEventArgs e)
         {
-            if (txtUser.Text.Equals("super") && passwordBox.Password.Equals("password"))
+            Database d = new Database(Env.DatabaseName);
+            var hoge = from user in d.Users where user.Name == txtUser.Text select user;
+            if (hoge.Count() > 0)
             {
-                Authorized = true;
-            }
-            else
-            {
-                Database d = new Database(Env.DatabaseName);
-                var hoge = from user in d.Users where user.Name == txtUser.Text select user;
-                if (hoge.Count() > 0)
+                if (Env.CheckPassword(hoge.First().Password, passwordBox.Password))
                 {
-                    if (Env.CheckPassword(hoge.First().Password, passwordBox.Password))
+                    Authorized = true;
+                    // 以前のデータベースに平文で残っているパスワードはハッシュにして保存し直す
+                    if (hoge.First().Password == passwordBox.Password)
                     {
-                        Authorized = true;
-                        // 以前のデータベースに平文で残っているパスワードはハッシュにして保存し直す
-                        if (hoge.First().Password == passwordBox.Password)
-                        {
-                            hoge.First().Password = Env.MakePasswordHash(passwordBox.Password);
-                            d.SubmitChanges();
-                        }
+                        hoge.First().Password = Env.MakePasswordHash(passwordBox.Password);
+                        d.SubmitChanges();
                     }
                 }
             }
