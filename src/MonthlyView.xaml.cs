@@ -67,7 +67,7 @@ namespace ShiftWork
                 monthlytotal += weekly;
             }
 
-            if (enddate > startdate.AddDays(28))
+            if (enddate >= startdate.AddDays(28))
             {
                 int weekly = 0;
                 var shiftsquery = from s in DB.Shifts
