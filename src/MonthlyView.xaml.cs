@@ -127,7 +127,8 @@ namespace ShiftWork
                 }
             }
 
-            comboMonth_SelectionChanged(sender, null);
+            // 最初の月を選ぶと comboMonth_SelectionChanged が集計する
+            comboMonth.SelectedIndex = 0;
         }
 
     }
