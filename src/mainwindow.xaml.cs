@@ -776,8 +776,9 @@ namespace ShiftWork
         }
 
         /// <summary>
-        /// Removes shifts on the same row of the target date that overlap the copied span, then
-        /// inserts the copy.
+        /// Removes shifts on the same row of the target date that overlap the copied span, and with
+        /// the worker copied that worker's overlapping shifts on the other rows, then inserts the
+        /// copy.
         /// </summary>
         private void DoPasteSingle(DateTime date, Boolean CopyWorker, int wkday)
         {
@@ -810,12 +811,12 @@ namespace ShiftWork
                     }
                 }
             }
-            // With the worker copied, a second pass runs filtered by that worker id with the same
-            // overlap test.
+            // With the worker copied, a second pass runs filtered by that worker id, on every row
+            // of the date, with the same overlap test, so the worker is not booked twice.
             if (CopyWorker)
             {
                 cpShifts = from s in db.Shifts
-                           where (s.Date == date) && (s.Row == CopyShiftInfo[0].row) && (s.WorkerID == CopyShiftInfo[0].wid)
+                           where (s.Date == date) && (s.WorkerID == CopyShiftInfo[0].wid)
                            select s;
                 if (cpShifts.Count() > 0)
                 {
