@@ -107,7 +107,7 @@ namespace ShiftWork
                 {
                     var queryMax = from w in db.Workers where w.Enable == true select w.OrderNum;
                     int? max = queryMax.Max();
-                    query.First().OrderNum = (queryMax.Max() ?? -1) + 1;
+                    query.First().OrderNum = (max ?? -1) + 1;
                 }
             }
             // Enable is written last because the branches above read the old stored value.
