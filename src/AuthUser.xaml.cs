@@ -24,16 +24,16 @@ namespace ShiftWork
         private void btnLogin_Click(object sender, RoutedEventArgs e)
         {
             Database d = new Database(Env.DatabaseName);
-            var hoge = from user in d.Users where user.Name == txtUser.Text select user;
-            if (hoge.Count() > 0)
+            var users = from user in d.Users where user.Name == txtUser.Text select user;
+            if (users.Count() > 0)
             {
-                if (Env.CheckPassword(hoge.First().Password, passwordBox.Password))
+                if (Env.CheckPassword(users.First().Password, passwordBox.Password))
                 {
                     Authorized = true;
                     // 以前のデータベースに平文で残っているパスワードはハッシュにして保存し直す
-                    if (hoge.First().Password == passwordBox.Password)
+                    if (users.First().Password == passwordBox.Password)
                     {
-                        hoge.First().Password = Env.MakePasswordHash(passwordBox.Password);
+                        users.First().Password = Env.MakePasswordHash(passwordBox.Password);
                         d.SubmitChanges();
                     }
                 }
