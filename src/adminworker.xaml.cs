@@ -35,10 +35,10 @@ namespace ShiftWork
 
         private void btnEdit_Click(object sender, RoutedEventArgs e)
         {
-            String wORKERTableRow = (string)lbWorker.SelectedItem;
+            String selectedItem = (string)lbWorker.SelectedItem;
 
-            if (wORKERTableRow != null) {
-                EditWorker edit = new EditWorker(Convert.ToInt32(wORKERTableRow.Substring(0, 6)));
+            if (selectedItem != null) {
+                EditWorker edit = new EditWorker(Convert.ToInt32(selectedItem.Substring(0, 6)));
                 edit.ShowDialog();
 
                 UpdateList();
@@ -49,13 +49,13 @@ namespace ShiftWork
 
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
-            String wORKERTableRow = (string)lbWorker.SelectedItem;
+            String selectedItem = (string)lbWorker.SelectedItem;
 
-            if ( wORKERTableRow != null )
+            if ( selectedItem != null )
             {
-                Worker worker = WorkerMgr.GetWorkerById(Convert.ToInt32(wORKERTableRow.Substring(0, 6)));
+                Worker worker = WorkerMgr.GetWorkerById(Convert.ToInt32(selectedItem.Substring(0, 6)));
                 
-                if (MessageBox.Show(wORKERTableRow+"を削除してよろしいですか？", "確認",
+                if (MessageBox.Show(selectedItem+"を削除してよろしいですか？", "確認",
                                  MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                 {
                     // Deleting only clears the enable flag, so the record and its number stay in
@@ -100,11 +100,11 @@ namespace ShiftWork
 
         private void lbWorker_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            String wORKERTableRow = (string)lbWorker.SelectedItem;
+            String selectedItem = (string)lbWorker.SelectedItem;
 
-            if (wORKERTableRow != null)
+            if (selectedItem != null)
             {
-                EditWorker edit = new EditWorker(Convert.ToInt32(wORKERTableRow.Substring(0, 6)));
+                EditWorker edit = new EditWorker(Convert.ToInt32(selectedItem.Substring(0, 6)));
                 edit.ShowDialog();
 
                 UpdateList();
