@@ -129,8 +129,6 @@ namespace ShiftWork
                     // Swaps places with the worker one position earlier; both changes are sent in
                     // one SubmitChanges.
                     var combiQuery = from w in db.Workers where w.OrderNum == query.First().OrderNum - 1 select w;
-                    int? temp = query.First().OrderNum;
-                    temp = combiQuery.First().OrderNum;
                     combiQuery.First().OrderNum = query.First().OrderNum;
                     query.First().OrderNum = query.First().OrderNum - 1;
                     db.SubmitChanges();
