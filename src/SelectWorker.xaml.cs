@@ -17,7 +17,7 @@ namespace ShiftWork
         {
             // 退職した従業員も含めてすべて表示する
             WorkerMgr.LoadWorkers();
-            foreach (Worker w in WorkerMgr.GetWokers())
+            foreach (Worker w in WorkerMgr.GetWorkers())
             {
                 CheckBox cb = new CheckBox();
                 cb.Content = w.id.ToString().PadLeft(6) + " " + w.name;

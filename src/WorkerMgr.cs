@@ -7,7 +7,7 @@ namespace ShiftWork
     static class WorkerMgr
     {
         /// <summary>
-        /// Null until LoadWorkers runs, so GetWokers and GetWorkerById depend on it being called
+        /// Null until LoadWorkers runs, so GetWorkers and GetWorkerById depend on it being called
         /// first.
         /// </summary>
         private static List<Worker> workers;
@@ -32,7 +32,7 @@ namespace ShiftWork
             }
         }
 
-        public static List<Worker> GetWokers()
+        public static List<Worker> GetWorkers()
         {
             return workers;
         }

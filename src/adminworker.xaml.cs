@@ -83,7 +83,7 @@ namespace ShiftWork
             // The list is reloaded from the store after every dialog so edits and retirements made
             // elsewhere show up.
             WorkerMgr.LoadWorkers();
-            List<Worker> workers = WorkerMgr.GetWokers();
+            List<Worker> workers = WorkerMgr.GetWorkers();
             lbWorker.Items.Clear();
 
             foreach (Worker w in workers)

@@ -126,7 +126,7 @@ namespace ShiftWork
             // Workers are reloaded every time edit mode starts, so the menu reflects workers added
             // through setup.
             WorkerMgr.LoadWorkers();
-            var workers = WorkerMgr.GetWokers();
+            var workers = WorkerMgr.GetWorkers();
 
             var worker_list = new List<MenuItem>();
             int wid = 0;

@@ -18,7 +18,7 @@ namespace ShiftWork.Tests
         private static int[] Order()
         {
             WorkerMgr.LoadWorkers();
-            return WorkerMgr.GetWokers().Where(w => w.enable).Select(w => w.id).ToArray();
+            return WorkerMgr.GetWorkers().Where(w => w.enable).Select(w => w.id).ToArray();
         }
 
         [Fact]
