@@ -2185,13 +2185,13 @@ namespace ShiftWork
                     Canvas.SetTop(txt, 0);
                     Canvas.SetLeft(txt, 0);
                     printCanvas[cvn].Children.Add(txt);
-                    for (int busyoken = 0; busyoken <= 26; busyoken++)
+                    for (int col = 0; col <= 26; col++)
                     {
                         Line vert_lineH = new Line();
                         vert_lineH.StrokeThickness = 0.5;
                         // Columns 0 and 1 are labels, so hour lines start at column 2 and use
                         // BaseShift with the same DayStart offset as the screen grid.
-                        if (busyoken >= 2 && Env.BaseShift.Substring((busyoken - 2 + Env.DayStart) % 24, 1) == "1")
+                        if (col >= 2 && Env.BaseShift.Substring((col - 2 + Env.DayStart) % 24, 1) == "1")
                         {
                             vert_lineH.Stroke = Brushes.Black;
                         }
@@ -2204,22 +2204,22 @@ namespace ShiftWork
                         vert_lineH.Y1 = h_Unit;
                         vert_lineH.Y2 = h_Unit * 2;
                         printCanvas[cvn].Children.Add(vert_lineH);
-                        Canvas.SetLeft(vert_lineH, busyoken * w_Unit);
+                        Canvas.SetLeft(vert_lineH, col * w_Unit);
                         Canvas.SetTop(vert_lineH, 0);
                     }
-                    for (int busyoken = 0; busyoken < 24; busyoken++)
+                    for (int col = 0; col < 24; col++)
                     {
 
                         TextBlock tbk = new TextBlock();
                         tbk.FontSize = 14;
-                        int cntH2 = (busyoken + Env.DayStart) % 24;
+                        int cntH2 = (col + Env.DayStart) % 24;
                         tbk.Text = cntH2.ToString();
                         tbk.Width = w_Unit;
                         tbk.Height = h_Unit;
                         tbk.VerticalAlignment = VerticalAlignment.Bottom;
                         tbk.TextAlignment = TextAlignment.Left;
                         Canvas.SetTop(tbk, h_Unit + 10);
-                        Canvas.SetLeft(tbk, (busyoken + 2) * w_Unit);
+                        Canvas.SetLeft(tbk, (col + 2) * w_Unit);
                         printCanvas[cvn].Children.Add(tbk);
                     }
 
@@ -2309,11 +2309,11 @@ namespace ShiftWork
                     Canvas.SetLeft(tbh, 0);
                     printCanvas[cvn].Children.Add(tbh);
                 }
-                for (int busyoken = 0; busyoken <= 26; busyoken++)
+                for (int col = 0; col <= 26; col++)
                 {
                     Line vert_lineH = new Line();
                     vert_lineH.StrokeThickness = 0.5;
-                    if (busyoken >= 2 && Env.BaseShift.Substring((busyoken - 2 + Env.DayStart) % 24, 1) == "1" )
+                    if (col >= 2 && Env.BaseShift.Substring((col - 2 + Env.DayStart) % 24, 1) == "1" )
                     {
                         vert_lineH.Stroke = Brushes.Black;
                     }
@@ -2326,7 +2326,7 @@ namespace ShiftWork
                     vert_lineH.Y1 = 0.0;
                     vert_lineH.Y2 = s0Row * h_Unit;
                     printCanvas[cvn].Children.Add(vert_lineH);
-                    Canvas.SetLeft(vert_lineH, busyoken * w_Unit);
+                    Canvas.SetLeft(vert_lineH, col * w_Unit);
                     Canvas.SetTop(vert_lineH, shiftrow * h_Unit);
                 }
                 for (int i = 1; i < s0Row; i++)
@@ -2362,11 +2362,11 @@ namespace ShiftWork
 
                 // tRow2 is the day's first global row. Global rows run on across the whole week,
                 // just as on screen.
-                for (int reihyo = tRow2; reihyo < shifttable.GetRowCount(seldate.AddDays(cday)) + tRow2; reihyo++)
+                for (int row = tRow2; row < shifttable.GetRowCount(seldate.AddDays(cday)) + tRow2; row++)
                 {
-                    for (int busyoken = 0; busyoken < 24; busyoken++)
+                    for (int col = 0; col < 24; col++)
                     {
-                        int sId = shifttable.GetShiftId(busyoken, reihyo);
+                        int sId = shifttable.GetShiftId(col, row);
                         if (sId != 0)
                         {
                             Worker worker = null;
@@ -2384,10 +2384,10 @@ namespace ShiftWork
                             {
                                 polygon.Fill = Brushes.White;
                             }
-                            Canvas.SetLeft(polygon, (busyoken + 2) * w_Unit);
+                            Canvas.SetLeft(polygon, (col + 2) * w_Unit);
                             // tWRow is the first global row on the current page, so rows restart
                             // under the 2 header rows on each page.
-                            Canvas.SetTop(polygon, (reihyo - tWRow + 2) * h_Unit);
+                            Canvas.SetTop(polygon, (row - tWRow + 2) * h_Unit);
                             printCanvas[cvn].Children.Add(polygon);
                             if (wid > 0)
                             {
@@ -2396,13 +2396,13 @@ namespace ShiftWork
                                 tx.Text = worker.name;
                                 tx.Width = w_Unit * len;
                                 tx.TextAlignment = TextAlignment.Center;
-                                Canvas.SetTop(tx, h_Unit * (reihyo - tWRow + 2) + 5);
-                                Canvas.SetLeft(tx, w_Unit * (busyoken + 2));
+                                Canvas.SetTop(tx, h_Unit * (row - tWRow + 2) + 5);
+                                Canvas.SetLeft(tx, w_Unit * (col + 2));
                                 printCanvas[cvn].Children.Add(tx);
                             }
 
                             // Skips the rest of the shift's cells, as in DrawGraph.
-                            busyoken = busyoken + len - 1;
+                            col = col + len - 1;
                         }
                     }
                 }
