@@ -947,7 +947,7 @@ namespace ShiftWork
                                 polygon.Stroke = Brushes.Aqua;
 
                                 recsize.X = GetPolygonWidth();
-                                recsize.Y = (double)GRID_HEIGHT;
+                                recsize.Y = GRID_HEIGHT;
                                 recpos.X = Canvas.GetLeft(polygon);
                                 recpos.Y = Canvas.GetTop(polygon);
                                 // moffset keeps the grab point inside the shape, so a move does
@@ -993,9 +993,9 @@ namespace ShiftWork
                                 var pos_f = FitGrid(Mouse.GetPosition(canvas));
                                 if (draw_shift == DRAW_SHIFT.Free)
                                 {
-                                    polygon = CreatePolygon((double)grid_width, (double)GRID_HEIGHT);
-                                    recsize.X = (double)grid_width;
-                                    recsize.Y = (double)GRID_HEIGHT;
+                                    polygon = CreatePolygon(grid_width, GRID_HEIGHT);
+                                    recsize.X = grid_width;
+                                    recsize.Y = GRID_HEIGHT;
                                     recpos.X = pos_f.X;
                                     recpos.Y = pos_f.Y;
                                     polygon.Stroke = Brushes.Aqua;
@@ -1023,9 +1023,9 @@ namespace ShiftWork
                                         }
                                         if (flg)
                                         {
-                                            polygon = CreatePolygon((double)grid_width * Length, (double)GRID_HEIGHT);
-                                            recsize.X = (double)grid_width * Length;
-                                            recsize.Y = (double)GRID_HEIGHT;
+                                            polygon = CreatePolygon(grid_width * Length, GRID_HEIGHT);
+                                            recsize.X = grid_width * Length;
+                                            recsize.Y = GRID_HEIGHT;
                                             recpos.X = pos_f.X;
                                             recpos.Y = pos_f.Y;
                                             polygon.Stroke = Brushes.DarkGray;
@@ -1088,7 +1088,7 @@ namespace ShiftWork
                     // cursor's cell plus one cell.
                     if (pos.X >= recpos.X)
                     {
-                        ResizePolygon(pos.X - recpos.X + (double)grid_width, (double)GRID_HEIGHT);
+                        ResizePolygon(pos.X - recpos.X + grid_width, GRID_HEIGHT);
                     }
                 }
             }
@@ -1130,7 +1130,7 @@ namespace ShiftWork
                     int ShiftId = shifttable.GetShiftId(ConvertShiftTable(new Point(recpos.X + GetPolygonWidth(), recpos.Y)));
                     if (ShiftId == 0 || ShiftId == shiftid)
                     {
-                        ResizePolygon(GetPolygonWidth() + (double)grid_width, (double)GRID_HEIGHT);
+                        ResizePolygon(GetPolygonWidth() + grid_width, GRID_HEIGHT);
                     }
                 }
                 else if (pos.X < (recpos.X + GetPolygonWidth() - grid_width))
@@ -1139,7 +1139,7 @@ namespace ShiftWork
                     // the right edge. It never shrinks below one cell.
                     if (GetPolygonWidth() > grid_width)
                     {
-                        ResizePolygon(GetPolygonWidth() - grid_width, (double)GRID_HEIGHT);
+                        ResizePolygon(GetPolygonWidth() - grid_width, GRID_HEIGHT);
                     }
                 }
             }
@@ -1148,11 +1148,11 @@ namespace ShiftWork
                 Point pos = Mouse.GetPosition(canvas);
                 // West resize moves the left edge: shrinking pushes recpos right by one cell,
                 // growing pulls it left, and ResizePolygon keeps the right end in step.
-                if (pos.X > (recpos.X + (double)grid_width))
+                if (pos.X > (recpos.X + grid_width))
                 {
                     if (GetPolygonWidth() > grid_width)
                     {
-                        ResizePolygon(GetPolygonWidth() - grid_width, (double)GRID_HEIGHT);
+                        ResizePolygon(GetPolygonWidth() - grid_width, GRID_HEIGHT);
                         recpos.X += grid_width;
                         Canvas.SetLeft(polygon, recpos.X);
 
@@ -1163,7 +1163,7 @@ namespace ShiftWork
                     int ShiftId = shifttable.GetShiftId(ConvertShiftTable(new Point(recpos.X - grid_width, recpos.Y)));
                     if (ShiftId == 0 || ShiftId == shiftid)
                     {
-                        ResizePolygon(GetPolygonWidth() + (double)grid_width, (double)GRID_HEIGHT);
+                        ResizePolygon(GetPolygonWidth() + grid_width, GRID_HEIGHT);
                         recpos.X -= grid_width;
                         Canvas.SetLeft(polygon, recpos.X);
                     }
@@ -1504,8 +1504,8 @@ namespace ShiftWork
             if (x < 0) x = 0;
             if (y < 0) y = 0;
             if (x > 23) x = 23;
-            npos.X = (double)(x * grid_width + grid_start);
-            npos.Y = (double)y * (double)GRID_HEIGHT;
+            npos.X = x * grid_width + grid_start;
+            npos.Y = y * GRID_HEIGHT;
             return npos;
         }
 
