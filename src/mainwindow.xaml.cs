@@ -712,9 +712,8 @@ namespace ShiftWork
                 var d = from s in CopyShiftInfo
                         where s.weekday == wkday
                         select s;
-                foreach (var s in d)
+                foreach (ShiftInfo csi in d)
                 {
-                    ShiftInfo csi = s;
                     Shifts si = new Shifts();
                     si.Date = date;
                     si.ID = shifttable.GetNewShiftId();
@@ -789,9 +788,8 @@ namespace ShiftWork
             int Start;
             if (cpShifts.Count() > 0)
             {
-                foreach (Shifts s in cpShifts)
+                foreach (Shifts ss in cpShifts)
                 {
-                    Shifts ss = s;
                     // Converts a stored clock hour back to a column, adding 24 so the value stays
                     // non-negative. For example, hour 2 with DayStart 6 gives (2 + 24 - 6) % 24 =
                     // 20.
@@ -820,9 +818,8 @@ namespace ShiftWork
                            select s;
                 if (cpShifts.Count() > 0)
                 {
-                    foreach (Shifts s in cpShifts)
+                    foreach (Shifts ss in cpShifts)
                     {
-                        Shifts ss = s;
                         Start = (ss.Start + 24 - Env.DayStart) % 24;
                         if ((Start >= CopyShiftInfo[0].col && Start < CopyShiftInfo[0].col + CopyShiftInfo[0].len) ||
                             (Start <= CopyShiftInfo[0].col && (Start + ss.Len) > CopyShiftInfo[0].col))
