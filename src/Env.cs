@@ -187,18 +187,18 @@ namespace ShiftWork
             if (executes.Count() == 0)
             {
                 Database db = new Database(DatabaseName);
-                HyojyunTanka = db.System_env.First(n => n.ID == 1).Hyojyuntanka;
-                ShinyaWarimashiRitsu = db.System_env.First(n => n.ID == 1).Shinyawarimashi;
+                HyojyunTanka = db.System_env.First(n => n.ID == KEY_ENV).Hyojyuntanka;
+                ShinyaWarimashiRitsu = db.System_env.First(n => n.ID == KEY_ENV).Shinyawarimashi;
                 ShinyaWarimashiGaku = 0;
                 DayStart = 5;
-                Shimebi = db.System_env.First(n => n.ID == 1).Shimebi;
-                Soucho = db.System_env.First(n => n.ID == 1).Soucho;
-                SouchoStart = db.System_env.First(n => n.ID == 1).SouchoStart;
-                SouchoEnd = db.System_env.First(n => n.ID == 1).SouchoEnd;
-                SouchoRitsu = db.System_env.First(n => n.ID == 1).SouchoRitsu;
-                SouchoGaku = db.System_env.First(n => n.ID == 1).SouchoGaku;
-                ImagePath = db.System_env.First(n => n.ID == 1).ImagePath;
-                MaxRow = db.System_env.First(n => n.ID == 1).MaxRow;
+                Shimebi = db.System_env.First(n => n.ID == KEY_ENV).Shimebi;
+                Soucho = db.System_env.First(n => n.ID == KEY_ENV).Soucho;
+                SouchoStart = db.System_env.First(n => n.ID == KEY_ENV).SouchoStart;
+                SouchoEnd = db.System_env.First(n => n.ID == KEY_ENV).SouchoEnd;
+                SouchoRitsu = db.System_env.First(n => n.ID == KEY_ENV).SouchoRitsu;
+                SouchoGaku = db.System_env.First(n => n.ID == KEY_ENV).SouchoGaku;
+                ImagePath = db.System_env.First(n => n.ID == KEY_ENV).ImagePath;
+                MaxRow = db.System_env.First(n => n.ID == KEY_ENV).MaxRow;
                 BaseShift = "0000000001000100001000100";
                 doc.Sections["SYSTEM"].Parameters.Add(
                     new IniParameter("HyojyunTanka", HyojyunTanka));
