@@ -359,7 +359,7 @@ namespace ShiftWork
         }
 
         /// <summary>
-        /// Week copy takes seldate, which is always a Monday after calender_MouseDoubleClick, and
+        /// Week copy takes seldate, which is always a Monday after calendar_MouseDoubleClick, and
         /// collects all seven days. Each ShiftInfo keeps its weekday for PasteWeek.
         /// </summary>
         private void menu_CopyShiftWeek()
@@ -440,7 +440,7 @@ namespace ShiftWork
                 shifttable.SetShiftId((int)pos.X, (int)pos.Y, shiftid, Length);
                 if (WorkerId > 0) shifttable.SetWorkerId(shiftid, WorkerId);
                 // Called with nulls only to reload and redraw the current week.
-                calender_MouseDoubleClick(null, null);
+                calendar_MouseDoubleClick(null, null);
                 canvas.Cursor = OldCursor;
             }
         }
@@ -502,7 +502,7 @@ namespace ShiftWork
                     shifttable.SetShiftId(col, tmpRow + row, shiftid, len);
                     if (wid > 0) shifttable.SetWorkerId(shiftid, wid);
                 }
-                calender_MouseDoubleClick(null, null);
+                calendar_MouseDoubleClick(null, null);
                 canvas.Cursor = OldCursor;
             }
         }
@@ -571,7 +571,7 @@ namespace ShiftWork
                         shifttable.SetWorkerId(shiftid, wid);
                     }
                 }
-                calender_MouseDoubleClick(null, null);
+                calendar_MouseDoubleClick(null, null);
                 canvas.Cursor = OldCursor;
             }
         }
@@ -668,7 +668,7 @@ namespace ShiftWork
                                 staDate = staDate.Value.AddDays(1);
                             }
                         }
-                        calender_MouseDoubleClick(null, null);
+                        calendar_MouseDoubleClick(null, null);
                         canvas.Cursor = OldCursor;
                     }
                 }
@@ -1400,7 +1400,7 @@ namespace ShiftWork
                     imagePicture.Source = new BitmapImage(new Uri(Env.ImagePath));
                 }
             }
-            calender_MouseDoubleClick(null, null);
+            calendar_MouseDoubleClick(null, null);
             AdminUser ausr = new AdminUser();
             if (ausr.GetAdminUserCount() == 0)
             {
@@ -1409,7 +1409,7 @@ namespace ShiftWork
                 MessageBox.Show("次に、環境設定を行う必要があります。");
                 SetupEnv se = new SetupEnv();
                 se.ShowDialog();
-                calender_MouseDoubleClick(null, null);
+                calendar_MouseDoubleClick(null, null);
                 MessageBox.Show("これで、設定は終了です。\n後は、必要に応じて従業員を登録してください。");
             }
             if (Env.IsRegisterd() != true)
@@ -1510,13 +1510,13 @@ namespace ShiftWork
         /// Also used with null arguments as "reload and redraw the current week". The sender and
         /// args are not read.
         /// </summary>
-        private void calender_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void calendar_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            Cursor szcr = calender.Cursor;
-            calender.Cursor = Cursors.Wait;
+            Cursor szcr = calendar.Cursor;
+            calendar.Cursor = Cursors.Wait;
 
             // With no selection, the calendar's display date is used.
-            seldate = calender.SelectedDate ?? calender.DisplayDate;
+            seldate = calendar.SelectedDate ?? calendar.DisplayDate;
             var wdArray = new System.DayOfWeek[] {DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday,DayOfWeek.Thursday,DayOfWeek.Friday,DayOfWeek.Saturday,DayOfWeek.Sunday};
             for (int dd = 0; dd < wdArray.Length; dd++)
             {
@@ -1530,7 +1530,7 @@ namespace ShiftWork
             canvas.Width = scrollviewer.ViewportWidth;
             DrawGrid(seldate);
             DrawGraph(seldate);
-            calender.Cursor = szcr;
+            calendar.Cursor = szcr;
         }
 
         private void DrawGrid(DateTime date)
@@ -1957,7 +1957,7 @@ namespace ShiftWork
                     {
                         SetupMenu sm = new SetupMenu();
                         sm.ShowDialog();
-                        calender_MouseDoubleClick(null, null);
+                        calendar_MouseDoubleClick(null, null);
                     }
                 }
                 else
